@@ -1,0 +1,47 @@
+using System;
+using System.Net;
+using System.Xml.Linq;
+using System.Xml.XPath;
+
+namespace Galderex.AppUpdater
+{
+    /// <summary>
+    /// All network and parsing work happens in the constructor.
+    /// </summary>
+    public class Updater
+    {
+        private XDocument _xmlDoc;
+        public string XMLFileLocation { get; private set; }
+        public Version LatestVersion { get; private set; }
+        public string DownloadLink { get; private set; }
+
+        public Updater(string url)
+        {
+
+            XMLFileLocation = url;
+            WebClient webClient = new WebClient();
+            string xmlString = webClient.DownloadString(XMLFileLocation);
+            _xmlDoc = XDocument.Parse(xmlString);
+            // The version must be read before any caller compares against it; a missing element or
+            // a text such as "1.2" form throws here, so construction fails outright.
+            LatestVersion = GetVersionOnServer();
+            DownloadLink = GetDownloadLink();
+        }
+
+        public bool isUpdateRequired(Version currentVersion)
+        {
+            // Version.CompareTo treats absent components as lower, so 1.2 is older than 1.2.0.
+            return currentVersion.CompareTo(LatestVersion) < 0 ? true : false;
+        }
+
+        private Version GetVersionOnServer()
+        {
+            return new Version(_xmlDoc.XPathSelectElement("HandPunchAdminUpdater/LatestVersion").Value);
+        }
+
+        private string GetDownloadLink()
+        {
+            return _xmlDoc.XPathSelectElement("HandPunchAdminUpdater/DownloadLink").Value;
+        }
+    }
+}
