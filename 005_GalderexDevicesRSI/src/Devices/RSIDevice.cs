@@ -60,6 +60,11 @@ namespace Galderex.Devices.RSI.Devices
         }
         public AuthenticationType AuthenticationTypes { get; set; }
 
+        /// <summary>
+        /// No setting of this reader needs a restart.
+        /// </summary>
+        public bool IsRebootRequired { get { return false; } }
+
         public CRsiNetwork Network { get { return _Network; } }
 
         #region interface IDevice
@@ -296,7 +301,7 @@ namespace Galderex.Devices.RSI.Devices
 
             GetDeviceInfo();
 
-            AuthenticationTypes = AuthenticationType.None;
+            AuthenticationTypes = AuthenticationType.Hand;
         }
 
         private bool IsSerialPortFound(string portName)
@@ -536,6 +541,19 @@ namespace Galderex.Devices.RSI.Devices
         {
             throw new NonExistentOptionException("This reader does not support this method");
         }
+
+        /// <summary>
+        /// Ten digits, the longest ID that RSIUser accepts; the reader has no setting for it.
+        /// </summary>
+        public int GetMaxUserIdLength()
+        {
+            return 10;
+        }
+
+        public void SetMaxUserIdLength(int digits)
+        {
+            throw new NonExistentOptionException("This reader does not support this method");
+        }
         #endregion
     #region Users
 
@@ -740,9 +758,9 @@ namespace Galderex.Devices.RSI.Devices
 
             foreach (string bank in banks)
             {
-                // Splits on "\r\n", while GetDeviceDataBank writes "\n" alone, so the file needs
-                // Windows line endings.
-                string[] sbytes = bank.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                // Splits on "\n", as GetDeviceDataBank writes it; a "\r" left before it is white
+                // space that the parsing below ignores.
+                string[] sbytes = bank.Split(new string[] { "\n" }, StringSplitOptions.RemoveEmptyEntries);
 
                 if (firstRun)
                 {
@@ -1168,21 +1186,20 @@ namespace Galderex.Devices.RSI.Devices
 
             // Scoring is done in both directions, and each direction is checked against its own
             // record's threshold, with the reader-wide threshold used when a record's threshold is
-            // 0. Only threshold2 is compared below, because threshold is overwritten before the
-            // check.
+            // 0.
             score1 = record1.pTemplateVector.Score(record2.pTemplateVector);
             threshold = record1.rejectThreshold;
             if (threshold == 0)
                 threshold = GetMatchThreshold();
 
             score2 = record2.pTemplateVector.Score(record1.pTemplateVector);
-            threshold = record2.rejectThreshold;
-            if (threshold == 0)
-                threshold = GetMatchThreshold();
+            int threshold2 = record2.rejectThreshold;
+            if (threshold2 == 0)
+                threshold2 = GetMatchThreshold();
 
             // A nonzero result is the lower of the two scores, returned when either score is under
-            // the threshold. Zero means both scores reached the threshold.
-            if (score1 < threshold || score2 < threshold)
+            // its threshold. Zero means both scores reached their thresholds.
+            if (score1 < threshold || score2 < threshold2)
                 return Math.Min(score1, score2);
             else
                 return 0;
@@ -1462,7 +1479,7 @@ namespace Galderex.Devices.RSI.Devices
 
                         // The operand ID must parse as an int, or int.Parse throws and the whole
                         // download stops.
-                        AttendanceLog newlog = new AttendanceLog(int.Parse(log.pOperand.GetID()), VerificationTypes.SERIAL_ID, log.taCode.AsRegistrationType(), 
+                        AttendanceLog newlog = new AttendanceLog(int.Parse(log.pOperand.GetID()), VerificationTypes.HAND, log.taCode.AsRegistrationType(), 
                             new DateTime(year, log.pTimestamp.month, log.pTimestamp.day,
                             log.pTimestamp.hour, log.pTimestamp.minute, log.pTimestamp.second));
 

@@ -8,36 +8,36 @@ namespace Galderex.Devices.RSI.Extensions
     public static class RSIExtensions
     {
         /// <summary>
-        /// Maps reader privilege codes 0 to 5. Any other code gives invalid.
+        /// Maps reader privilege codes 0 to 5. Any other code gives Unknown.
         /// </summary>
         public static RSIPrivilegeTypes AsRSIPrevilegeType(this int item)
         {
             switch (item)
             {
-                case 0: return RSIPrivilegeTypes.initialAdministrator;
-                case 1: return RSIPrivilegeTypes.user;
-                case 2: return RSIPrivilegeTypes.administrator;
-                case 3: return RSIPrivilegeTypes.installer;
-                case 4: return RSIPrivilegeTypes.manufacturer;
-                case 5: return RSIPrivilegeTypes.appsUser;
-                default: return RSIPrivilegeTypes.invalid;
+                case 0: return RSIPrivilegeTypes.None;
+                case 1: return RSIPrivilegeTypes.Service;
+                case 2: return RSIPrivilegeTypes.Setup;
+                case 3: return RSIPrivilegeTypes.Management;
+                case 4: return RSIPrivilegeTypes.Enrollment;
+                case 5: return RSIPrivilegeTypes.Security;
+                default: return RSIPrivilegeTypes.Unknown;
             }
         }
 
 
         /// <summary>
-        /// invalid has no reader level and throws.
+        /// Unknown has no reader level and throws.
         /// </summary>
         public static RSI_AUTHORITY_LEVEL AsRSI_AUTHORITY_LEVEL(this RSIPrivilegeTypes priv)
         {
             switch (priv)
             {
-                case RSIPrivilegeTypes.initialAdministrator: return RSI_AUTHORITY_LEVEL.RSI_PRIV_INIT_ADMIN;
-                case RSIPrivilegeTypes.user: return RSI_AUTHORITY_LEVEL.RSI_PRIV_USER;
-                case RSIPrivilegeTypes.administrator: return RSI_AUTHORITY_LEVEL.RSI_PRIV_ADMINISTRATOR;
-                case RSIPrivilegeTypes.installer: return RSI_AUTHORITY_LEVEL.RSI_PRIV_INSTALLER;
-                case RSIPrivilegeTypes.manufacturer: return RSI_AUTHORITY_LEVEL.RSI_PRIV_MANUFACTURING;
-                case RSIPrivilegeTypes.appsUser: return RSI_AUTHORITY_LEVEL.RSI_PRIV_APPS_USER;
+                case RSIPrivilegeTypes.None: return RSI_AUTHORITY_LEVEL.RSI_PRIV_INIT_ADMIN;
+                case RSIPrivilegeTypes.Service: return RSI_AUTHORITY_LEVEL.RSI_PRIV_USER;
+                case RSIPrivilegeTypes.Setup: return RSI_AUTHORITY_LEVEL.RSI_PRIV_ADMINISTRATOR;
+                case RSIPrivilegeTypes.Management: return RSI_AUTHORITY_LEVEL.RSI_PRIV_INSTALLER;
+                case RSIPrivilegeTypes.Enrollment: return RSI_AUTHORITY_LEVEL.RSI_PRIV_MANUFACTURING;
+                case RSIPrivilegeTypes.Security: return RSI_AUTHORITY_LEVEL.RSI_PRIV_APPS_USER;
                 default: throw new Exception("Unknown RSIPrivilegeType");
             }
         }

@@ -62,7 +62,7 @@ namespace Galderex.Devices.RSI.Logs
                     }
                     l = new Galderex.Devices.Logs.AttendanceLog( 
                         int.Parse( dataLog.pOperand.GetID() ) , 
-						VerificationTypes.oneToOne,
+						VerificationTypes.HAND,
                         dataLog.taCode.AsRegistrationType(),  // Time Attendance
                         new DateTime( year, dataLog.pTimestamp.month , dataLog.pTimestamp.day,
                             dataLog.pTimestamp.hour , dataLog.pTimestamp.minute, dataLog.pTimestamp.second ));

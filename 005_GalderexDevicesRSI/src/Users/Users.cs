@@ -9,13 +9,13 @@ using System;
 namespace Galderex.Devices.RSI.Users
 {
     /// <summary>
-    /// Wraps a reader privilege level. The parameterless constructor starts at invalid.
+    /// Wraps a reader privilege level. The parameterless constructor starts at Unknown.
     /// </summary>
     public class RSIPrivilege : IPrivilege
     {
         public RSIPrivilege()
         {
-            PrivilegeType = RSIPrivilegeTypes.invalid;
+            PrivilegeType = RSIPrivilegeTypes.Unknown;
         }
 
         public RSIPrivilege(RSIPrivilegeTypes privilege)
@@ -25,7 +25,7 @@ namespace Galderex.Devices.RSI.Users
 
         public RSIPrivilege(int privilege)
         {
-            PrivilegeType = privilege.AsEnumeratorType(RSIPrivilegeTypes.invalid);
+            PrivilegeType = privilege.AsEnumeratorType(RSIPrivilegeTypes.Unknown);
         }
 
         public RSIPrivilegeTypes PrivilegeType { get; set; }
@@ -33,7 +33,7 @@ namespace Galderex.Devices.RSI.Users
         public int AsInt
         {
             get { return PrivilegeType.AsInt(-1); }
-            set { PrivilegeType = value.AsEnumeratorType(RSIPrivilegeTypes.initialAdministrator); }
+            set { PrivilegeType = value.AsEnumeratorType(RSIPrivilegeTypes.None); }
         }
 
         public override string ToString()
@@ -226,7 +226,7 @@ namespace Galderex.Devices.RSI.Users
             this.TimeZones = new int[1];
             this.TimeZones[0] = timeZone;
             this.Template = handTemplate;
-            this.TypeOfVerification = VerificationTypes.oneToOne;
+            this.TypeOfVerification = VerificationTypes.HAND;
         }
 
         public RSIUser()
