@@ -205,12 +205,12 @@ namespace HandPunchAdmin.ViewModels
             if (IsInDesignMode)
             {
                 //Code runs in Blend
-                DeviceUser = new DeviceUserModel(new Galderex.Devices.RSI.Users.RSIUser(1, "Name 1", true, true, 0, new Galderex.Devices.RSI.Users.RSIPrivilege(Galderex.Devices.RSI.Users.RSIPrivilege.RSIPrivilegeEnum.RSIPrivilege_Standard), 0, new Galderex.Devices.RSI.Users.RSITemplate("1-2-3-4-5-6-7-8-9")));
+                DeviceUser = new DeviceUserModel(new Galderex.Devices.RSI.Users.RSIUser(1, "Name 1", true, true, 0, new Galderex.Devices.RSI.Users.RSIPrivilege(Galderex.Devices.Users.RSIPrivilegeTypes.None), 0, new Galderex.Devices.RSI.Users.RSITemplate("1-2-3-4-5-6-7-8-9")));
                 return;
             }
 
             DeviceUser = new DeviceUserModel(new Galderex.Devices.RSI.Users.RSIUser());
-            AccessLevel = (int)Galderex.Devices.RSI.Users.RSIPrivilege.RSIPrivilegeEnum.RSIPrivilege_Standard;
+            AccessLevel = (int)Galderex.Devices.Users.RSIPrivilegeTypes.None;
             Threshold = 0;
             TimeZone = 0;
 

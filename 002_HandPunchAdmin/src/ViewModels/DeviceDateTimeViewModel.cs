@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Timers;
 using TimeClockAdmin.Common;
-using TimeClockAdmin.DataService;
 
 namespace HandPunchAdmin.ViewModels
 {

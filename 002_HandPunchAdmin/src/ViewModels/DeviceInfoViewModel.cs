@@ -1,13 +1,11 @@
 using HandPunchAdmin.Services;
 using Galderex.Common.Services;
-using Galderex.Devices.Common.Interfaces;
 using Galderex.Devices.RSI;
 using Galderex.Devices.RSI.Devices;
 using System;
 using System.Linq;
 using System.Windows;
 using TimeClockAdmin.Common;
-using TimeClockAdmin.DataService;
 
 namespace HandPunchAdmin.ViewModels
 {

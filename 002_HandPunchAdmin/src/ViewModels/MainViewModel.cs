@@ -151,6 +151,7 @@ namespace HandPunchAdmin.ViewModels
             // The Report Bug menu item opens the same link as Feature Request.
             MenuReportBugCommand = new RelayCommand(() => { OnMenuOpenLinkCommand(Properties.Resources.FeatureRequestLink); });
             MenuAboutCommand = new RelayCommand(() => { OnMenuOpenLinkCommand(Properties.Resources.AboutLink); });
+            MenuGetRawUserData = new RelayCommand(() => { OnMenuGetRawUserData(); });
 
             Messenger.Default.Register<Busy>(this, Tokens.Busy, (busy) =>
             {
@@ -210,8 +211,32 @@ namespace HandPunchAdmin.ViewModels
             Application.Current.Shutdown();
         }
 
-        private void OnMenuGetRawUserData()
+        /// <summary>
+        /// Saves the reader's raw user data to the file the user picks.
+        /// </summary>
+        private async void OnMenuGetRawUserData()
         {
+            _DialogService.ShowBusy();
+            try
+            {
+                var data = await _DataService.GetRawUsersDataAsync();
+                var file = _DialogService.ShowSaveFileDialog();
+                if (file != "")
+                {
+                    using (var outputFile = new System.IO.StreamWriter(file))
+                    {
+                        await outputFile.WriteAsync(data);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                _DialogService.ShowError("Connection error", "Error occured while saving raw user data.\n\r" + ex.Message);
+            }
+            finally
+            {
+                _DialogService.HideBusy();
+            }
         }
 
         private void CheckForUpdate()

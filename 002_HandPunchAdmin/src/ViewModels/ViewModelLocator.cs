@@ -1,6 +1,6 @@
 using System;
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Threading;
 using Galderex.Devices.RSI.Devices;

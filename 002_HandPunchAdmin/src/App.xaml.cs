@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace HandPunchAdmin
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace HandPunchAdmin.ViewModels
+{
+    public class ImportExportException : Exception
+    {
+        public ImportExportException(string message) : base(message) { }
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace HandPunchAdmin.Views
+{
+    public partial class DeviceConnectionView : UserControl
+    {
+        public DeviceConnectionView()
+        {
+            InitializeComponent();
+        }
+    }
+}

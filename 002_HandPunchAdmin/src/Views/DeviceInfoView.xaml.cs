@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace HandPunchAdmin.Views
+{
+    public partial class DeviceInfoView : UserControl
+    {
+        public DeviceInfoView()
+        {
+            InitializeComponent();
+        }
+    }
+}
