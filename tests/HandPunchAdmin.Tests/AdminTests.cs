@@ -27,6 +27,7 @@ namespace HandPunchAdmin.Tests
 
         public AdminTests()
         {
+            TestReader.PassProtector();
             _Data = new DeviceDataService(new RSIDevice(_Logger)) { Connection = TestReader.Place(out _Reader) };
             _Navigation.NewAddUser = () => new AddUserViewModel(_Data, _Logger, _Dialog, _Navigation);
             _Navigation.NewComparison = () => new HandTemplateComparisonViewModel(_Data, _Logger, _Dialog, _Navigation);

@@ -118,8 +118,9 @@ namespace HandPunchAdmin.Models
         /// </summary>
         public void MakeBackup()
         {
-            if (!ExceedsLimit)
-                Change("UserState", () => _Backup = Values());
+            if (ExceedsLimit) return;
+            _Backup = Values();
+            RaisePropertyChanged("UserState");
         }
 
         /// <summary>
