@@ -127,6 +127,16 @@ namespace RecogSys.RdrAccess
                 field.SetValue(to, field.GetValue(from));
         }
 
+        private static void FillTime(RSI_TIME_DATE date, DateTime time, int year)
+        {
+            date.year = (byte)year;
+            date.month = (byte)time.Month;
+            date.day = (byte)time.Day;
+            date.hour = (byte)time.Hour;
+            date.minute = (byte)time.Minute;
+            date.second = (byte)time.Second;
+        }
+
         public int CmdGetStatus() { return Run(r => true); }
 
         public int CmdGetStatus(RSI_STATUS status)
@@ -162,12 +172,7 @@ namespace RecogSys.RdrAccess
             return Run(r =>
             {
                 DateTime now = r.Clock;
-                date.year = (byte)(now.Year - 2000);
-                date.month = (byte)now.Month;
-                date.day = (byte)now.Day;
-                date.hour = (byte)now.Hour;
-                date.minute = (byte)now.Minute;
-                date.second = (byte)now.Second;
+                FillTime(date, now, now.Year - 2000);
                 return true;
             });
         }
@@ -287,12 +292,7 @@ namespace RecogSys.RdrAccess
             log.format = RSI_DATALOG_FORMAT.RSI_DATALOG_TEMPLATE_COMPRESSED;
             log.pOperand.SetID(punch.ID.ToString());
             log.taCode = punch.TaCode;
-            log.pTimestamp.year = (byte)(punch.Time.Year % 100);
-            log.pTimestamp.month = (byte)punch.Time.Month;
-            log.pTimestamp.day = (byte)punch.Time.Day;
-            log.pTimestamp.hour = (byte)punch.Time.Hour;
-            log.pTimestamp.minute = (byte)punch.Time.Minute;
-            log.pTimestamp.second = (byte)punch.Time.Second;
+            FillTime(log.pTimestamp, punch.Time, punch.Time.Year % 100);
         }
 
         /// <summary>

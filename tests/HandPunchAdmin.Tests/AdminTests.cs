@@ -27,8 +27,8 @@ namespace HandPunchAdmin.Tests
 
         public AdminTests()
         {
-            TestReader.PassProtector();
-            _Data = new DeviceDataService(new RSIDevice(_Logger)) { Connection = TestReader.Place(out _Reader) };
+            var connection = TestReader.Place(out _Reader);
+            _Data = new DeviceDataService(new RSIDevice(_Logger)) { Connection = connection };
             _Navigation.NewAddUser = () => new AddUserViewModel(_Data, _Logger, _Dialog, _Navigation);
             _Navigation.NewComparison = () => new HandTemplateComparisonViewModel(_Data, _Logger, _Dialog, _Navigation);
         }

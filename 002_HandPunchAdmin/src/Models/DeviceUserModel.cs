@@ -1,6 +1,7 @@
 using GalaSoft.MvvmLight;
 using Galderex.Devices.RSI.Users;
 using System;
+using System.Linq;
 
 namespace HandPunchAdmin.Models
 {
@@ -92,10 +93,7 @@ namespace HandPunchAdmin.Models
             {
                 if (_Backup == null)
                     return ExceedsLimit ? DeviceUserState.NewExceedsLimit : DeviceUserState.New;
-                for (int i = 0; i < _Backup.Length; i++)
-                    if (!Equals(_Backup[i], Values()[i]))
-                        return DeviceUserState.Modified;
-                return DeviceUserState.Unchanged;
+                return _Backup.SequenceEqual(Values()) ? DeviceUserState.Unchanged : DeviceUserState.Modified;
             }
         }
 
