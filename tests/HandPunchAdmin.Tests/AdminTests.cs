@@ -64,7 +64,7 @@ namespace HandPunchAdmin.Tests
             _Dialog.Run(() => viewModel.ConnectCommand.Execute(null));
             Assert.Equal("Info: Connected to the reader.", _Dialog.Messages.Last());
 
-            viewModel.Port++;
+            viewModel.Port = TestReader.UnusedPort();
             _Dialog.Run(() => viewModel.ConnectCommand.Execute(null));
             Assert.StartsWith("Error: Unable to connect to the reader.", _Dialog.Messages.Last());
         }

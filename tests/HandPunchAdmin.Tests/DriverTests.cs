@@ -45,7 +45,7 @@ namespace HandPunchAdmin.Tests
         public void ConnectingWhereNoReaderAnswersFails()
         {
             var connection = TestReader.Place(out var reader);
-            connection.Port++;
+            connection.Port = TestReader.UnusedPort();
             var device = new RSIDevice(NLog.LogManager.CreateNullLogger());
 
             var error = Assert.Throws<DeviceConnectionException>(() => device.Connect(connection));

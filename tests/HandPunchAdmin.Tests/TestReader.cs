@@ -19,10 +19,18 @@ namespace HandPunchAdmin.Tests
             typeof(MXSourceProtector).GetProperty("Activated").SetValue(null, true);
         }
 
+        /// <summary>
+        /// A port of this machine at which no reader answers.
+        /// </summary>
+        public static int UnusedPort()
+        {
+            return Interlocked.Increment(ref _Port);
+        }
+
         public static NetworkConnection Place(out SimulatedReader reader, RSI_MODEL model = RSI_MODEL.HP4000)
         {
             PassProtector();
-            var connection = new NetworkConnection { Host = "127.0.0.1", Port = Interlocked.Increment(ref _Port), DeviceNumber = 3, ConnectionTimeout = 5 };
+            var connection = new NetworkConnection { Host = "127.0.0.1", Port = UnusedPort(), DeviceNumber = 3, ConnectionTimeout = 5 };
             reader = SimulatedReader.PlaceAt(connection.Host, connection.Port, 3);
             reader.Model = model;
             return connection;
