@@ -119,10 +119,12 @@ namespace HandPunchAdmin.Tests
         public void SetsTheMatchThresholdAndRefusesOneOutOfRange()
         {
             var device = TestReader.Connect(out var reader);
-            device.SetMatchThreshold(120);
-            Assert.Equal(120, device.GetMatchThreshold());
+            device.SetMatchThreshold(30);
+            Assert.Equal(30, device.GetMatchThreshold());
+            device.SetMatchThreshold(250);
+            Assert.Equal(250, device.GetMatchThreshold());
             Assert.Throws<InvalidParameterException>(() => device.SetMatchThreshold(251));
-            Assert.Equal(120, device.GetMatchThreshold());
+            Assert.Equal(250, device.GetMatchThreshold());
         }
 
         [Fact]
@@ -154,6 +156,8 @@ namespace HandPunchAdmin.Tests
                 device.AddUser(User(i * 1000003L, named ? "User " + i : "", (byte)i, 50));
             Assert.Equal(count, added);
             Assert.Throws<DeviceConnectionException>(() => device.AddUser(User(1000003)));
+            reader.UserCapacity = (ushort)count;
+            Assert.Equal("Data Error #: 4", Assert.Throws<DeviceConnectionException>(() => device.AddUser(User(1))).Message);
 
             var all = device.GetAllRSIUsers();
             Assert.Equal(count, all.Count);

@@ -986,7 +986,7 @@ namespace Galderex.Devices.RSI.Devices
                     lastError = "Device Error: " + GetDeviceErrorText(ecode);
                 }
             }
-            throw new DeviceConnectionException(errorCode, ErrorMessage);
+            throw new DeviceConnectionException(errorCode, lastError);
         }
         private string GetDeviceErrorText(RSI_ERROR error)
         {
@@ -1387,9 +1387,7 @@ namespace Galderex.Devices.RSI.Devices
         public void SetMatchThreshold(int thresh)
         {
             checkConnection();
-            // NAME_POSITION is 30, so values from 31 to 249 are accepted; both 30 and 250 are
-            // rejected despite the message.
-            if (thresh <= NAME_POSITION || thresh >= 250)
+            if (thresh < 30 || thresh > 250)
                 throw new InvalidParameterException("Invalid input parameter.  Value must be between 30 and 250");
             int rc = 1;
 
