@@ -304,6 +304,7 @@ namespace RecogSys.RdrAccess
             {
                 if (r.Punches.Count == 0) return false;
                 r.LastPunch = r.Punches.Dequeue();
+                if (r.LastPunch.Unreadable) return false;
                 FillDatalog(r.LastPunch, log);
                 return true;
             }, 6);
@@ -316,7 +317,7 @@ namespace RecogSys.RdrAccess
         {
             return Run(r =>
             {
-                if (r.LastPunch == null) return false;
+                if (r.LastPunch == null || r.LastPunch.Unreadable) return false;
                 FillDatalog(r.LastPunch, log);
                 return true;
             }, 6);

@@ -54,6 +54,7 @@ namespace RecogSys.RdrAccess
             public long ID;
             public int TaCode;
             public DateTime Time;
+            public bool Unreadable;
         }
 
         private TimeSpan _ClockOffset;
@@ -100,6 +101,14 @@ namespace RecogSys.RdrAccess
         public void AddPunch(long userID, int taCode, DateTime time)
         {
             Punches.Enqueue(new Punch { ID = userID, TaCode = taCode, Time = time });
+        }
+
+        /// <summary>
+        /// A punch whose record the reader can no longer read: reading it fails.
+        /// </summary>
+        public void AddUnreadablePunch()
+        {
+            Punches.Enqueue(new Punch { Unreadable = true });
         }
 
         /// <summary>

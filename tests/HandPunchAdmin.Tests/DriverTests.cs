@@ -196,7 +196,7 @@ namespace HandPunchAdmin.Tests
             registering = Task.Run(() => device.RegisterHandTemplate(user, cancel.Token));
             SpinWait.SpinUntil(() => reader.Enrolling, 5000);
             cancel.Cancel();
-            await registering;
+            await Assert.ThrowsAsync<DeviceConnectionException>(() => registering);
             Assert.False(reader.Enrolling);
         }
 
@@ -232,10 +232,10 @@ namespace HandPunchAdmin.Tests
             var time = new DateTime(2030, 1, 2, 8, 0, 0);
             reader.AddPunch(12, 0, time);
             reader.AddPunch(13, 1, time.AddHours(9));
-            reader.AddPunch(14, 7, time);
+            reader.AddPunch(4000000000, 7, time);
 
             var logs = device.GetAllAttendanceLogs();
-            Assert.Equal(new[] { 12, 13, 14 }, logs.Select(l => l.UserID));
+            Assert.Equal(new long[] { 12, 13, 4000000000 }, logs.Select(l => l.UserID));
             Assert.Equal(new[] { RegistrationTypes.IN, RegistrationTypes.OUT, RegistrationTypes.UNDEFINED }, logs.Select(l => l.RegistrationType).ToArray());
             Assert.Equal(time.AddHours(9), logs[1].RegistrationTime);
             Assert.Equal(VerificationTypes.HAND, logs[0].VerificationType);
@@ -246,6 +246,15 @@ namespace HandPunchAdmin.Tests
             Assert.Equal(RegistrationTypes.BREAK_IN, enumerator.getNextLog().RegistrationType);
             Assert.False(enumerator.isLogExist());
             Assert.Throws<Exception>(() => enumerator.getNextLog());
+
+            reader.AddPunch(16, 0, time);
+            reader.AddUnreadablePunch();
+            Assert.Throws<DeviceConnectionException>(() => device.GetAllAttendanceLogs());
+            reader.AddPunch(16, 0, time);
+            reader.AddUnreadablePunch();
+            enumerator = device.GetAttendanceLogEnumerator();
+            Assert.Equal(16, enumerator.getNextLog().UserID);
+            Assert.Throws<DeviceConnectionException>(() => enumerator.getNextLog());
 
             reader.AddPunch(16, 0, time);
             device.DeleteAllAttendanceLogs();

@@ -59,6 +59,18 @@ namespace HandPunchAdmin.Tests
         }
 
         [Fact]
+        public void RSIUserEqualsAndHashesLikeItsCloneWithOrWithoutNameAndTemplate()
+        {
+            var user = ValidUser();
+            Assert.Equal(user.GetHashCode(), user.Clone().GetHashCode());
+            user.Template = null;
+            Assert.NotEqual(ValidUser(), user);
+            user.Name = null;
+            Assert.Equal(user, user.Clone());
+            Assert.Equal(user.GetHashCode(), user.Clone().GetHashCode());
+        }
+
+        [Fact]
         public void RSITimeZoneAcceptsZeroToSixty()
         {
             Assert.True(new RSITimeZone("60").Validate());
@@ -86,6 +98,7 @@ namespace HandPunchAdmin.Tests
             Assert.Equal(RSIPrivilegeTypes.Security, 5.AsRSIPrevilegeType());
             Assert.Equal(RSIPrivilegeTypes.Unknown, 6.AsRSIPrevilegeType());
             Assert.Equal(RSIPrivilegeTypes.Unknown, new RSIPrivilege(6).PrivilegeType);
+            Assert.Equal(RSIPrivilegeTypes.Unknown, new RSIPrivilege { AsInt = 6 }.PrivilegeType);
             Assert.Equal(3, (int)RSIPrivilegeTypes.Management.AsRSI_AUTHORITY_LEVEL());
             Assert.Throws<Exception>(() => RSIPrivilegeTypes.Unknown.AsRSI_AUTHORITY_LEVEL());
         }

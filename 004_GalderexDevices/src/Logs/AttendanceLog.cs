@@ -5,7 +5,7 @@ namespace Galderex.Devices.Logs
 {
     public class AttendanceLog : IAttendanceLog
     {
-        public AttendanceLog(int userID, VerificationTypes verificationType, RegistrationTypes registrationType, DateTime registrationTime)
+        public AttendanceLog(long userID, VerificationTypes verificationType, RegistrationTypes registrationType, DateTime registrationTime)
         {
             UserID = userID;
             VerificationType = verificationType;
@@ -13,7 +13,7 @@ namespace Galderex.Devices.Logs
             RegistrationTime = registrationTime;
         }
 
-        public int UserID { get; set; }
+        public long UserID { get; set; }
         public VerificationTypes VerificationType { get; set; }
         public RegistrationTypes RegistrationType { get; set; }
         public DateTime RegistrationTime { get; set; }

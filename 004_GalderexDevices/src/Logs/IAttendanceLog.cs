@@ -12,7 +12,7 @@ namespace Galderex.Devices.Logs
     /// </summary>
     public interface IAttendanceLog
     {
-        int UserID { get; set; }
+        long UserID { get; set; }
 
         VerificationTypes VerificationType { get; set; }
         RegistrationTypes RegistrationType { get; set; }

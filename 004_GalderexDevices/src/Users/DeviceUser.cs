@@ -8,8 +8,7 @@ namespace Galderex.Devices.Users
     public interface IDeviceUser
     {
         /// <summary>
-        /// Stored as long, while IAttendanceLog.UserID is int, so very large IDs do not fit a log
-        /// entry.
+        /// Stored as long, as IAttendanceLog.UserID is, so ten-digit IDs fit a log entry.
         /// </summary>
         long ID { get; set; }
         string Name { get; set; }

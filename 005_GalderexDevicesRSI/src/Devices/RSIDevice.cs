@@ -165,6 +165,7 @@ namespace Galderex.Devices.RSI.Devices
                         throw new DeviceConnectionException(101445, "Unable set RxTimeout");
                     step = 5;
                     myNetwork.SetCom(myCom);
+                    _Network = myNetwork;
                     step = 6;
                     myNetwork.SetNetworkName("Serial");
                     step = 7;
@@ -252,6 +253,7 @@ namespace Galderex.Devices.RSI.Devices
                     throw new DeviceConnectionException(10144, "Unable set RxTimeout");
 
                 myNetwork.SetCom(myCom);
+                _Network = myNetwork;
                 
                 // If the first connect fails, the socket is reset and one more attempt is made.
                 // The result of the retry is not checked here; only IsConnected below decides.
@@ -263,9 +265,13 @@ namespace Galderex.Devices.RSI.Devices
                 }
             
                 if (0 == myNetwork.IsConnected())
+                {
+                    Disconnect();
                     throw new DeviceConnectionException(10106, "Unable to connect to the device.");
+                }
             }
-            // The reader is attached and its fields are assigned only after a successful link, so
+            // The network is kept as soon as it holds the COM, so Disconnect can close a link that
+            // fails. The reader is attached and assigned only after a successful link, so
             // Disconnect can detach and dispose it if the status check below fails.
             myNetwork.Attach(myHandReader);
             myHandReader.SetAddress((byte)_Connection.DeviceNumber);
@@ -359,8 +365,8 @@ namespace Galderex.Devices.RSI.Devices
                 CRsiComWinsock pCom = (CRsiComWinsock)(_Network.GetCom());
                 if(pCom != null)
                 {
-                    pCom.Dispose();
                     pCom.Disconnect();
+                    pCom.Dispose();
                     pCom = null;
                 }
             }
@@ -649,6 +655,8 @@ namespace Galderex.Devices.RSI.Devices
             for (ushort i = 0; i < banksToGet; i++)
             {
                 rc = _DeviceRSI.CmdGetDataBank(i, users);
+                if (rc == FALSE)
+                    throw new DeviceConnectionException(10145, "Unable to read user data bank from the reader");
 
                 byte[] userData = users.Get();
                 foreach (byte userData_byte in userData)
@@ -679,7 +687,7 @@ namespace Galderex.Devices.RSI.Devices
                 return users;
 
             // The reader is put into idle mode before the bank reads and taken out again on error,
-            // so a failed parse does not leave it idle.
+            // so a failed read or parse does not leave it idle.
             _DeviceRSI.CmdEnterIdleMode();
 
             ShowDisplayMessage("Please Wait", true);
@@ -712,6 +720,8 @@ namespace Galderex.Devices.RSI.Devices
 
                 try
                 {
+                    if (rc == FALSE)
+                        throw new DeviceConnectionException(10145, "Unable to read user data bank from the reader");
                     ReadSingleDataBank(users, userData, banksToGet, userQty, userMemorySize, i);
                 }
                 catch
@@ -719,11 +729,10 @@ namespace Galderex.Devices.RSI.Devices
                     _DeviceRSI.CmdExitIdleMode();
                     throw;
                 }
-                // This runs inside the loop, so the reader leaves idle mode and shows READY after
-                // the first bank, before any later banks are read.
-                ShowDisplayMessage("-    READY     -", false); 
-                _DeviceRSI.CmdExitIdleMode();
             }
+            // The reader leaves idle mode and shows READY once all banks are read.
+            ShowDisplayMessage("-    READY     -", false); 
+            _DeviceRSI.CmdExitIdleMode();
 
             return users;
         }
@@ -1047,6 +1056,7 @@ namespace Galderex.Devices.RSI.Devices
 
             bool enrolling;
             bool failed;
+            bool registered = false;
             RSI_USER_RECORD record = null;
             RSI_STATUS status = new RSI_STATUS();
             record = new RSI_USER_RECORD();
@@ -1066,7 +1076,8 @@ namespace Galderex.Devices.RSI.Devices
             failed = status.failed_cmd != 0;
             // Status is polled once a second while the enroll command is busy. Cancelling sends an
             // abort. On success the new template is stored in the record, rc is set to FALSE to
-            // leave the loop, and the caller's user receives the template.
+            // leave the loop, and the caller's user receives the template once the reader saved it.
+            // Anything else ends without registering and throws below.
             while (1 == rc && enrolling && !failed)
             {
                 if (cancel.IsCancellationRequested)
@@ -1091,16 +1102,17 @@ namespace Galderex.Devices.RSI.Devices
                         // The template is written back with the standard user record even on
                         // HP4000-family readers.
                         record.pTemplateVector = template.pTemplateVector;
-                        rc = _DeviceRSI.CmdPutUserRecord(record);
+                        registered = _DeviceRSI.CmdPutUserRecord(record) == TRUE;
 
-                        ((RSIUser)user).Template = new RSITemplate(record.pTemplateVector.Get());
+                        if (registered)
+                            ((RSIUser)user).Template = new RSITemplate(record.pTemplateVector.Get());
 
                         rc = FALSE;
                     }
                 }
             }
 
-            if (failed)
+            if (failed || !registered)
             {
                 throw new DeviceConnectionException(10129, "Error registering template was aborted");
             }
@@ -1399,6 +1411,8 @@ namespace Galderex.Devices.RSI.Devices
             {
                 settings.threshold = Convert.ToUInt16(thresh);
                 rc = _DeviceRSI.CmdPutSetup(settings);
+                if (rc == FALSE)
+                    throw new DeviceConnectionException(10143, "Unable to upload threshold value to the reader");
             }
             else
                 throw new DeviceConnectionException(10142, "Device connection error:  Unable get threshold value.");
@@ -1456,6 +1470,8 @@ namespace Galderex.Devices.RSI.Devices
                                 break;
                         }
                     }
+                    if (rc == FALSE)
+                        break;
 
                     // Only records in HP4000 format become AttendanceLog entries. Records in any
                     // other format are still consumed but are not returned.
@@ -1475,9 +1491,7 @@ namespace Galderex.Devices.RSI.Devices
                         }
 
 
-                        // The operand ID must parse as an int, or int.Parse throws and the whole
-                        // download stops.
-                        AttendanceLog newlog = new AttendanceLog(int.Parse(log.pOperand.GetID()), VerificationTypes.HAND, log.taCode.AsRegistrationType(), 
+                        AttendanceLog newlog = new AttendanceLog(long.Parse(log.pOperand.GetID()), VerificationTypes.HAND, log.taCode.AsRegistrationType(), 
                             new DateTime(year, log.pTimestamp.month, log.pTimestamp.day,
                             log.pTimestamp.hour, log.pTimestamp.minute, log.pTimestamp.second));
 

@@ -49,6 +49,8 @@ namespace Galderex.Devices.RSI.Logs
                         cnt++;
                     }
                 }
+                if (rtn == FALSE)
+                    throw new Exceptions.DeviceConnectionException(10132, "Error retrieving logs from the reader");
                 // Only compressed-template records become logs. Other formats return null but
                 // still advance.
                 if( dataLog.format == RSI_DATALOG_FORMAT.RSI_DATALOG_TEMPLATE_COMPRESSED ) {
@@ -61,7 +63,7 @@ namespace Galderex.Devices.RSI.Logs
                         year = century * 100 + year; 
                     }
                     l = new Galderex.Devices.Logs.AttendanceLog( 
-                        int.Parse( dataLog.pOperand.GetID() ) , 
+                        long.Parse( dataLog.pOperand.GetID() ) , 
 						VerificationTypes.HAND,
                         dataLog.taCode.AsRegistrationType(),  // Time Attendance
                         new DateTime( year, dataLog.pTimestamp.month , dataLog.pTimestamp.day,

@@ -5,6 +5,7 @@ using Galderex.Devices.Protector;
 using Galderex.Devices.RSI.BusinessRules;
 using Galderex.Devices.Users;
 using System;
+using System.Collections;
 
 namespace Galderex.Devices.RSI.Users
 {
@@ -33,7 +34,7 @@ namespace Galderex.Devices.RSI.Users
         public int AsInt
         {
             get { return PrivilegeType.AsInt(-1); }
-            set { PrivilegeType = value.AsEnumeratorType(RSIPrivilegeTypes.None); }
+            set { PrivilegeType = value.AsEnumeratorType(RSIPrivilegeTypes.Unknown); }
         }
 
         public override string ToString()
@@ -266,7 +267,7 @@ namespace Galderex.Devices.RSI.Users
                 otherUser.Threshold.Equals(this.Threshold) &&
                 otherUser.Privilege.Equals(this.Privilege) &&
                 otherUser.TimeZones.ValuesEqual(this.TimeZones) &&
-                otherUser.Template.Equals(this.Template))
+                Equals(otherUser.Template, this.Template))
                 return true;
             return false;
         }
@@ -274,13 +275,13 @@ namespace Galderex.Devices.RSI.Users
         public override int GetHashCode()
         {
             return this.ID.GetHashCode() ^
-                this.Name.GetHashCode() ^
+                (this.Name == null ? 0 : this.Name.GetHashCode()) ^
                 this.isUserNameSupported.GetHashCode() ^
                 this.Enabled.GetHashCode() ^
                 this.Threshold.GetHashCode() ^
                 this.Privilege.GetHashCode() ^
-                this.TimeZones.GetHashCode() ^
-                this.Template.GetHashCode();
+                StructuralComparisons.StructuralEqualityComparer.GetHashCode(this.TimeZones) ^
+                (this.Template == null ? 0 : this.Template.GetHashCode());
         }
     }
 }
