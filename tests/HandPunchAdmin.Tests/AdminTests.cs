@@ -117,6 +117,8 @@ namespace HandPunchAdmin.Tests
             Assert.Equal(new RSIDateFormat(RSI_DATE_FORMAT.RSI_MM_DD_YY_1), viewModel.DateFormat);
             Assert.False(viewModel.TimeFormat24Hours);
 
+            viewModel.CurrentDateTime = DateTime.Now.AddHours(-1);
+            Assert.True(SpinWait.SpinUntil(() => viewModel.CurrentDateTime > DateTime.Now.AddMinutes(-1), 3000));
             _Dialog.Run(() => viewModel.SetCurrentDeviceDateAndTimeCommand.Execute(null));
             Assert.InRange(_Reader.Clock - DateTime.Now, TimeSpan.FromSeconds(-3), TimeSpan.FromSeconds(3));
 

@@ -17,6 +17,7 @@ namespace HandPunchAdmin.ViewModels
 	public class DeviceDateTimeViewModel : TimeClockAdminViewModelBase
 	{
 		private Timer _DeviceTimer;
+		private readonly object _DeviceTimeLock = new object();
 		private IDeviceDataService _DataService;
 		private NLog.ILogger _Logger;
 		private IDialogService _DialogService;
@@ -38,7 +39,7 @@ namespace HandPunchAdmin.ViewModels
 		{
 			get { return _DeviceDateAndTime; }
 			set
-			{ Set(() => DeviceDateAndTime, ref _DeviceDateAndTime, value); }
+			{ lock (_DeviceTimeLock) Set(() => DeviceDateAndTime, ref _DeviceDateAndTime, value); }
 		}
 
 		/// <summary>
@@ -305,14 +306,14 @@ namespace HandPunchAdmin.ViewModels
 
 		private void _DeviceTimer_Elapsed(object sender, ElapsedEventArgs e)
 		{
-			DateTime current = this.CurrentDateTime; //get current so background timer doesn't also modify CurrentDateTime
-			// The local clock moves forward by adding one second per tick, not by reading the
-			// system clock again, so any delay in a tick adds up as drift.
-			CurrentDateTime = current.AddSeconds(1);
+			// The local clock reads the system clock on each tick, so a delayed tick adds no drift.
+			CurrentDateTime = DateTime.Now;
 
-			//label is displayed based on DeviceDateAndTime so it needs to be updated as well
-			if (DeviceDateAndTime.HasValue)
-				DeviceDateAndTime = DeviceDateAndTime.Value.AddSeconds(1);
+			//label is displayed based on DeviceDateAndTime so it needs to be updated as well; the
+			//lock keeps a device time loaded meanwhile from being overwritten by the old one
+			lock (_DeviceTimeLock)
+				if (DeviceDateAndTime.HasValue)
+					DeviceDateAndTime = DeviceDateAndTime.Value.AddSeconds(1);
 		}
 	}
 }

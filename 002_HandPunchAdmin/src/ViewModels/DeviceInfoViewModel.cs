@@ -153,12 +153,12 @@ namespace HandPunchAdmin.ViewModels
 						{
 							var cal = await _DataService.CalibrateAsync();
 							CalibrationData = cal.ToString();
-							// The flag from the last calibration is kept if this call throws, so
-							// the warning below can still appear after an error.
 							IsCalibrationRequired = !cal.isAcceptable();
 						}
 						catch (Exception ex)
 						{
+							// A failed calibration gave no exposure, so no out-of-range warning.
+							IsCalibrationRequired = false;
 							_DialogService.ShowError("Device Error", "Some error occured while retrieving device information.\n " + ex.Message);
 						}
 						finally
@@ -198,10 +198,10 @@ namespace HandPunchAdmin.ViewModels
 						_DialogService.ShowBusy();
 						try
 						{
-							// CanExecute guarantees DeviceThreshold is non-null here. The baseline
-							// is not updated after saving, so the command stays enabled for the
-							// saved value.
+							// CanExecute guarantees DeviceThreshold is non-null here. The saved
+							// value becomes the baseline, so the command is disabled until it changes.
 							await _DataService.SetThreshold(DeviceThreshold.Value);
+							_DeviceThresholdOrigional = DeviceThreshold;
 						}
 						catch (Exception ex)
 						{

@@ -317,10 +317,10 @@ namespace HandPunchAdmin.ViewModels
 
                         u.PropertyChanged -= DeviceUsers_DeviceUserPropertyChanged;
                         DeviceUsers.Remove(u);
-                        // Removing one user frees one slot, so at most one user flagged as over
-                        // the limit is cleared and becomes eligible for upload.
+                        // Removing one user that held a slot frees it, so at most one user flagged
+                        // as over the limit is cleared and becomes eligible for upload.
                         var newExceeditUser = _DeviceUsers.FirstOrDefault(u2 => u2.UserState == DeviceUserState.NewExceedsLimit);
-                        if (newExceeditUser != null)
+                        if (newExceeditUser != null && u.UserState != DeviceUserState.NewExceedsLimit)
                             newExceeditUser.ExceedsLimit = false;
                     }
                     catch (System.Exception ex)
@@ -399,15 +399,15 @@ namespace HandPunchAdmin.ViewModels
                                         where u.Selected
                                         select u;
 
-                    // Handlers are detached before the device call, so they stay detached even if
-                    // the call fails and the users remain in the list.
-                    if (usersToDelete != null)
-                        foreach (var user in usersToDelete)
-                            user.PropertyChanged -= DeviceUsers_DeviceUserPropertyChanged;
-
                     try
                     {
                         await _DataService.DeleteUsersAsync(deletedUsers);
+
+                        // Handlers are detached only after the device call, so users that remain
+                        // in the list after a failure keep them.
+                        if (usersToDelete != null)
+                            foreach (var user in usersToDelete)
+                                user.PropertyChanged -= DeviceUsers_DeviceUserPropertyChanged;
 
                         var allUsers = usersToDelete.ToList();
 
@@ -717,6 +717,7 @@ namespace HandPunchAdmin.ViewModels
             {
                 RaisePropertyChanged(() => IsAnyUserSelected);
                 RaisePropertyChanged(() => IsAllUsersSelected);
+                RaisePropertyChanged(() => SelectAllContectMenuText);
             }
             else if (e.PropertyName == "UserState")
             {
