@@ -19,8 +19,9 @@ namespace Galderex.AppUpdater
         {
 
             XMLFileLocation = url;
-            WebClient webClient = new WebClient();
-            string xmlString = webClient.DownloadString(XMLFileLocation);
+            string xmlString;
+            using (WebClient webClient = new WebClient())
+                xmlString = webClient.DownloadString(XMLFileLocation);
             _xmlDoc = XDocument.Parse(xmlString);
             // The version must be read before any caller compares against it; a missing element or
             // a text such as "1.2" form throws here, so construction fails outright.
