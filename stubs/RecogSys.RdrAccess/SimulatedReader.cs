@@ -1,6 +1,7 @@
 // Stand-in for a hand reader on the line, which the vendor's SDK talks to: a reader held in
-// memory. Its setup calls (PlaceAt, AddPunch, PlaceHand) do what an installer or a person at the
-// reader would; the SDK classes in Communication.cs read and change its state.
+// memory. Its setup calls (PlaceAt, AddPunch, AddUnreadablePunch, PlaceHand) do what an installer,
+// a person at the reader or a worn log memory would; the SDK classes in Communication.cs read and
+// change its state.
 using System;
 using System.Collections.Generic;
 using System.Linq;
