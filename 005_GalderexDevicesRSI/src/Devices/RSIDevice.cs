@@ -277,7 +277,6 @@ namespace Galderex.Devices.RSI.Devices
             myHandReader.SetAddress((byte)_Connection.DeviceNumber);
             myHandReader.SetName("none");
             _DeviceRSI = myHandReader;
-            _Network = myNetwork;
 
 
 
