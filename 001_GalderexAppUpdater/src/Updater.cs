@@ -32,7 +32,7 @@ namespace Galderex.AppUpdater
         public bool isUpdateRequired(Version currentVersion)
         {
             // Version.CompareTo treats absent components as lower, so 1.2 is older than 1.2.0.
-            return currentVersion.CompareTo(LatestVersion) < 0 ? true : false;
+            return currentVersion.CompareTo(LatestVersion) < 0;
         }
 
         private Version GetVersionOnServer()

@@ -90,7 +90,7 @@ namespace Galderex.Devices.RSI.Devices
                     // timeout stays in place.
                     _Network.GetCom().SetRxTimeout(3000);
                     bool s1 = (TRUE == _DeviceRSI.CmdGetStatus());
-                    _Network.GetCom().SetRxTimeout((uint)(30000));
+                    _Network.GetCom().SetRxTimeout(30000);
                     return s1;
                 }
                 catch
@@ -161,7 +161,7 @@ namespace Galderex.Devices.RSI.Devices
                     CRsiComSerial myCom = new CRsiComSerial(comPort);
 
                     step = 4;
-                    if(0 == myCom.SetRxTimeout((uint)(_Connection.ConnectionTimeout * 1000)))
+                    if(FALSE == myCom.SetRxTimeout((uint)(_Connection.ConnectionTimeout * 1000)))
                         throw new DeviceConnectionException(101445, "Unable set RxTimeout");
                     step = 5;
                     myNetwork.SetCom(myCom);
@@ -169,7 +169,7 @@ namespace Galderex.Devices.RSI.Devices
                     step = 6;
                     myNetwork.SetNetworkName("Serial");
                     step = 7;
-                    if (0 == myCom.IsConnected())
+                    if (FALSE == myCom.IsConnected())
                     {
                         step = 8;
                         Disconnect();
@@ -177,7 +177,7 @@ namespace Galderex.Devices.RSI.Devices
                         throw new DeviceConnectionException(10103, "Unable to connect to device");
                     }
                     step = 10;
-                    if (0 == myNetwork.IsConnected())
+                    if (FALSE == myNetwork.IsConnected())
                     {
                         step = 11;
                         Disconnect();
@@ -249,7 +249,7 @@ namespace Galderex.Devices.RSI.Devices
                 CRsiComWinsock myCom = new CRsiComWinsock();
                 myCom.SetPortA((ushort)networkConnectionInfo.Port);
                 myCom.SetHost(IP);
-                if (0 == myCom.SetRxTimeout((uint)(_Connection.ConnectionTimeout * 1000)))
+                if (FALSE == myCom.SetRxTimeout((uint)(_Connection.ConnectionTimeout * 1000)))
                     throw new DeviceConnectionException(10144, "Unable set RxTimeout");
 
                 myNetwork.SetCom(myCom);
@@ -257,14 +257,14 @@ namespace Galderex.Devices.RSI.Devices
                 
                 // If the first connect fails, the socket is reset and one more attempt is made.
                 // The result of the retry is not checked here; only IsConnected below decides.
-                if (myCom.Connect() == 0)
+                if (myCom.Connect() == FALSE)
                 {
                     myCom.Disconnect();
                     myCom.ResetSocket();
                     myCom.Connect();
                 }
             
-                if (0 == myNetwork.IsConnected())
+                if (FALSE == myNetwork.IsConnected())
                 {
                     Disconnect();
                     throw new DeviceConnectionException(10106, "Unable to connect to the device.");
@@ -281,7 +281,7 @@ namespace Galderex.Devices.RSI.Devices
 
 
 
-            if (0 == myHandReader.IsConnected())
+            if (FALSE == myHandReader.IsConnected())
             {
                 Disconnect();
                 throw new DeviceConnectionException(10107, "Device not connected");
@@ -637,7 +637,7 @@ namespace Galderex.Devices.RSI.Devices
             else
             {
                 banksToGet = (int)Math.Ceiling((double)userQty / 256.0);
-                userMemorySize = 16;
+                userMemorySize = USER_MEMORY_SIZE;
                 isHP4000 = false;
             }
 
@@ -707,7 +707,7 @@ namespace Galderex.Devices.RSI.Devices
             else
             {
                 banksToGet = (int)Math.Ceiling((double)userQty / 256.0);
-                userMemorySize = 16;
+                userMemorySize = USER_MEMORY_SIZE;
                 isHP4000 = false;
             }
 
@@ -781,7 +781,7 @@ namespace Galderex.Devices.RSI.Devices
                     if (is4000)
                         userMemorySize = USER_MEMORY_SIZE4000;
                     else
-                        userMemorySize = 16;
+                        userMemorySize = USER_MEMORY_SIZE;
 
                     firstRun = false;
                     continue;
@@ -822,7 +822,7 @@ namespace Galderex.Devices.RSI.Devices
             // Each data bank holds 4096 bytes, so k is the number of records per bank: 4096 / 16 =
             // 256 on older readers and 4096 / 77 = 53 on the HP4000 family, which matches the
             // divisors used to compute banksToGet.
-            k = (4096 / (userMemorySize));
+            k = 4096 / userMemorySize;
             // Only the last bank may be partly filled. Example: 300 users at 256 per bank gives 2
             // banks, and the second holds 300 % 256 = 44 records. When userQty is an exact
             // multiple of k the last bank stays full.
@@ -911,8 +911,8 @@ namespace Galderex.Devices.RSI.Devices
                 // Packed byte: the top five bits hold the reject threshold in tens, the low three
                 // bits the authority level. Example: 0x2B (0010 1011) gives threshold (0x2B &
                 // 0xF8) >> 3 = 5, times 10 = 50, and authority 0x2B & 0x07 = 3.
-                RejectThreshold = ((ThresholdAuthorization & 0xF8) >> 3) * 10;
-                AuthorityLevel = ThresholdAuthorization & 0x07;
+                RejectThreshold = ((ThresholdAuthorization & THRESHOLD_MAPPING) >> 3) * 10;
+                AuthorityLevel = ThresholdAuthorization & AUTHORIZATION_MAPPING;
                 stDayLightSavingTime = userData[userDataIndex + TIMEZONE_POSITION].ToString();
                 if (!int.TryParse(stDayLightSavingTime, out DayLightSavingTime))
                 {
@@ -932,7 +932,7 @@ namespace Galderex.Devices.RSI.Devices
         {
             List<IDeviceUser> users = GetAllUsers();
 
-            List<RSIUser> hpusers = users.ConvertAll<RSIUser>(new Converter<IDeviceUser, RSIUser>(UserToRSIUser));
+            List<RSIUser> hpusers = users.ConvertAll(UserToRSIUser);
 
             return hpusers;
         }
@@ -1077,7 +1077,7 @@ namespace Galderex.Devices.RSI.Devices
             // abort. On success the new template is stored in the record, rc is set to FALSE to
             // leave the loop, and the caller's user receives the template once the reader saved it.
             // Anything else ends without registering and throws below.
-            while (1 == rc && enrolling && !failed)
+            while (TRUE == rc && enrolling && !failed)
             {
                 if (cancel.IsCancellationRequested)
                 {
@@ -1087,7 +1087,7 @@ namespace Galderex.Devices.RSI.Devices
 
                 Thread.Sleep(1000);
                 rc = _DeviceRSI.CmdGetStatus(status);
-                if (1 == rc)
+                if (TRUE == rc)
                 {
                     enrolling = status.cmd_bsy != 0;
                     failed = status.failed_cmd != 0;
@@ -1096,7 +1096,7 @@ namespace Galderex.Devices.RSI.Devices
                 if (!enrolling && !failed)
                 {
                     rc = _DeviceRSI.CmdGetTemplate(template);
-                    if (1 == rc)
+                    if (TRUE == rc)
                     {
                         // The template is written back with the standard user record even on
                         // HP4000-family readers.
@@ -1104,7 +1104,7 @@ namespace Galderex.Devices.RSI.Devices
                         registered = _DeviceRSI.CmdPutUserRecord(record) == TRUE;
 
                         if (registered)
-                            ((RSIUser)user).Template = new RSITemplate(record.pTemplateVector.Get());
+                            nuser.Template = new RSITemplate(record.pTemplateVector.Get());
 
                         rc = FALSE;
                     }
@@ -1128,7 +1128,7 @@ namespace Galderex.Devices.RSI.Devices
             record.authorityLevel = ((RSIPrivilege)user.Privilege).PrivilegeType.AsRSI_AUTHORITY_LEVEL();
             record.rejectThreshold = (ushort)user.Threshold;
             // Only the first time zone is stored. The list must hold at least one entry.
-            record.timeZone = user.TimeZones[0].AsByte((byte)0);
+            record.timeZone = user.TimeZones[0].AsByte(0);
 
             if (user.Template != null)
                 record.pTemplateVector.Set(((RSITemplate)user.Template).Template);
@@ -1151,7 +1151,7 @@ namespace Galderex.Devices.RSI.Devices
 
             record.authorityLevel = ((RSIPrivilege)user.Privilege).PrivilegeType.AsRSI_AUTHORITY_LEVEL();
             record.rejectThreshold = (ushort)user.Threshold;
-            record.timeZone = user.TimeZones[0].AsByte((byte)0);
+            record.timeZone = user.TimeZones[0].AsByte(0);
 
             if ((user.Template != null) && (((RSITemplate)user.Template).Template != null))
                 record.pTemplateVector.Set(((RSITemplate)user.Template).Template);
@@ -1388,7 +1388,7 @@ namespace Galderex.Devices.RSI.Devices
             int rc = 1;
             RSI_SETUP_DATA settings = new RSI_SETUP_DATA();
             rc = _DeviceRSI.CmdGetSetup(settings);
-            if (1 == rc)
+            if (TRUE == rc)
                 score = settings.threshold;
             else
                 throw new DeviceConnectionException(10141, "Device connection error:  Unable get threshold value.");
@@ -1406,7 +1406,7 @@ namespace Galderex.Devices.RSI.Devices
 
             rc = _DeviceRSI.CmdGetSetup(settings);
 
-            if (1 == rc)
+            if (TRUE == rc)
             {
                 settings.threshold = Convert.ToUInt16(thresh);
                 rc = _DeviceRSI.CmdPutSetup(settings);
@@ -1452,9 +1452,9 @@ namespace Galderex.Devices.RSI.Devices
             // dlog_rdy is nonzero while punches remain on the reader, so status is polled again
             // after each record to decide whether to continue.
             bExists = 0 < status.dlog_rdy;
-            if (bExists && 1 == rc)
+            if (bExists && TRUE == rc)
             {
-                while (bExists && 1 == rc)
+                while (bExists && TRUE == rc)
                 {
                     rc = _DeviceRSI.CmdGetDatalog(log);
                     if (rc == FALSE)

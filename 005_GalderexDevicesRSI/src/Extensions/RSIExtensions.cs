@@ -61,7 +61,7 @@ namespace Galderex.Devices.RSI.Extensions
             {
                 // Other years below 2000 are offsets from 2000, so 5 becomes 2005. An impossible
                 // day or month throws from the DateTime constructor.
-                int year = (int)date.year;
+                int year = date.year;
                 if (year < 2000) year += 2000;
                 dt = new DateTime(year, date.month, date.day, date.hour, date.minute, date.second);
             }
