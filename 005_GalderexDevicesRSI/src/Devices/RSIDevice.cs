@@ -89,9 +89,9 @@ namespace Galderex.Devices.RSI.Devices
                     // then the timeout is set to 30 seconds. If the probe throws, the short
                     // timeout stays in place.
                     _Network.GetCom().SetRxTimeout(3000);
-                    bool s1 = (TRUE == _DeviceRSI.CmdGetStatus());
+                    bool isReady = (TRUE == _DeviceRSI.CmdGetStatus());
                     _Network.GetCom().SetRxTimeout(30000);
-                    return s1;
+                    return isReady;
                 }
                 catch
                 {
@@ -205,18 +205,15 @@ namespace Galderex.Devices.RSI.Devices
                     {
                         try
                         {
-                            if (step == 3)
+                            using (var pPort = new System.IO.Ports.SerialPort("COM" + ((SerialConnection)_Connection).SerialPort.ToString()))
                             {
-                                using (var pPort = new System.IO.Ports.SerialPort("COM" + ((SerialConnection)_Connection).SerialPort.ToString()))
-                                {
-                                    pPort.Open();
-                                    pPort.Close();
-                                }
+                                pPort.Open();
+                                pPort.Close();
                             }
                         }
-                        catch (Exception sex)
+                        catch (Exception portException)
                         {
-                            _Logger.Error(sex.Message);
+                            _Logger.Error(portException.Message);
                         }
                     }
 
@@ -287,8 +284,8 @@ namespace Galderex.Devices.RSI.Devices
                 throw new DeviceConnectionException(10107, "Device not connected");
             }
             
-            RSI_STATUS s1 = new RSI_STATUS();
-            if (myHandReader.CmdGetStatus(s1) == FALSE)
+            RSI_STATUS status = new RSI_STATUS();
+            if (myHandReader.CmdGetStatus(status) == FALSE)
             {
                 RSI_ERROR ecode = myHandReader.GetError();
                 
@@ -582,9 +579,7 @@ namespace Galderex.Devices.RSI.Devices
         private RSI_USER_RECORD GetRSI_USER_RECORD(long uID)
         {
             int rc = 1;
-            RSI_STATUS status = new RSI_STATUS();
             RSI_USER_RECORD record = new RSI_USER_RECORD();
-            RSI_TEMPLATE lastTemplate = new RSI_TEMPLATE();
             RSI_ID id = new RSI_ID();
             id.SetID(uID.ToString());
             rc = _DeviceRSI.CmdGetUser(id, record);
@@ -596,11 +591,7 @@ namespace Galderex.Devices.RSI.Devices
         private RSI_EXT_USER_RECORD GetRSI_EXT_USER_RECORD(long uID)
         {
             int rc = 1;
-            RSI_STATUS status = new RSI_STATUS();
             RSI_EXT_USER_RECORD record = new RSI_EXT_USER_RECORD();
-            RSI_TEMPLATE lastTemplate = new RSI_TEMPLATE();
-            RSI_ID id = new RSI_ID();
-            id.SetID(uID.ToString());
             rc = _DeviceRSI.CmdGetExtUser(uID.ToString(), record);
             if (rc == FALSE)
                 throw new DeviceConnectionException(10123, "Unable to get User Information.");
@@ -618,7 +609,6 @@ namespace Galderex.Devices.RSI.Devices
             ushort userQty;
             int userMemorySize;
             CRsiDataBank users = new CRsiDataBank();
-            RSI_DISPLAY_MESSAGE msg = new RSI_DISPLAY_MESSAGE();
 
             RSI_READER_INFO readerInfo = _DeviceRSI.GetInfo();
             userQty = readerInfo.usersEnrolled;
@@ -642,13 +632,13 @@ namespace Galderex.Devices.RSI.Devices
             }
 
 
-            string ss = "";
-            ss = ss + "Model: " + readerInfo.model.ToString() + "\n";
-            ss = ss + "User Qty: " + userQty.ToString() + "\n";
+            string dump = "";
+            dump = dump + "Model: " + readerInfo.model.ToString() + "\n";
+            dump = dump + "User Qty: " + userQty.ToString() + "\n";
 
-            ss = ss + "BanksToGet: " + banksToGet.ToString() + "\n";
-            ss = ss + "UserMemorySize: " + userMemorySize.ToString() + "\n";
-            ss = ss + "------------------\n";
+            dump = dump + "BanksToGet: " + banksToGet.ToString() + "\n";
+            dump = dump + "UserMemorySize: " + userMemorySize.ToString() + "\n";
+            dump = dump + "------------------\n";
 
 
             for (ushort i = 0; i < banksToGet; i++)
@@ -659,12 +649,12 @@ namespace Galderex.Devices.RSI.Devices
 
                 byte[] userData = users.Get();
                 foreach (byte userData_byte in userData)
-                    ss = ss + userData_byte.ToString() + "\n";
+                    dump = dump + userData_byte.ToString() + "\n";
 
-                ss = ss + "------------------\n";
+                dump = dump + "------------------\n";
             }
 
-            return ss;
+            return dump;
         }
 
         public virtual List<IDeviceUser> GetAllUsers()
@@ -676,7 +666,6 @@ namespace Galderex.Devices.RSI.Devices
             ushort userQty;
             int userMemorySize;
             CRsiDataBank userBank = new CRsiDataBank();
-            RSI_DISPLAY_MESSAGE msg = new RSI_DISPLAY_MESSAGE();
 
 
             RSI_READER_INFO readerInfo = _DeviceRSI.GetInfo();
@@ -749,12 +738,12 @@ namespace Galderex.Devices.RSI.Devices
             while (s.EndsWith("\n") || s.EndsWith("\r"))
                 s = s.Substring(0, s.Length - 1);
 
-            string[] banksu = new string[] { "------------------" };
-            string[] banks = s.Split(banksu, StringSplitOptions.RemoveEmptyEntries);
+            string[] bankSeparator = new string[] { "------------------" };
+            string[] banks = s.Split(bankSeparator, StringSplitOptions.RemoveEmptyEntries);
 
             ushort i = 0;
-            int p = 0;
-            string m = "";
+            int lineNumber = 0;
+            string model = "";
             bool is4000;
             ushort userQty = 0;
             // The first block is the header written by GetDeviceDataBank, so it is not counted as
@@ -772,12 +761,12 @@ namespace Galderex.Devices.RSI.Devices
 
                 if (firstRun)
                 {
-                    m = sbytes[0].Split(':')[1].Trim();
+                    model = sbytes[0].Split(':')[1].Trim();
                     userQty = ushort.Parse(sbytes[1].Split(':')[1].Trim());
-                    is4000 = ((RSI_MODEL.HP3000XL.ToString() == m ||
-                                RSI_MODEL.HP4000.ToString() == m ||
-                                RSI_MODEL.HP2000XL.ToString() == m ||
-                                RSI_MODEL.HP1000XL.ToString() == m));
+                    is4000 = ((RSI_MODEL.HP3000XL.ToString() == model ||
+                                RSI_MODEL.HP4000.ToString() == model ||
+                                RSI_MODEL.HP2000XL.ToString() == model ||
+                                RSI_MODEL.HP1000XL.ToString() == model));
                     if (is4000)
                         userMemorySize = USER_MEMORY_SIZE4000;
                     else
@@ -790,17 +779,17 @@ namespace Galderex.Devices.RSI.Devices
 
                 List<byte> userData = new List<byte>();
 
-                p = 0;
+                lineNumber = 0;
                 foreach (string b in sbytes)
                 {
                     try
                     {
-                        p++;
+                        lineNumber++;
                         userData.Add(byte.Parse(b));
                     }
                     catch (Exception ex)
                     {
-                        throw new Exception(string.Format("Bank #: {0}; Line # {1}; Error = {2}", i, p, ex.Message));
+                        throw new Exception(string.Format("Bank #: {0}; Line # {1}; Error = {2}", i, lineNumber, ex.Message));
                     }
                 } // get single byte
 
@@ -839,15 +828,15 @@ namespace Galderex.Devices.RSI.Devices
                 /* USER RECORD BYTES */
 
                 int userDataIndex = i * userMemorySize;
-                int ID_P = userDataIndex;
-                int ID_K = ID_P + ID_LENGTH - 1;
+                int ID_Start = userDataIndex;
+                int ID_End = ID_Start + ID_LENGTH - 1;
 
-                int Template_P = userDataIndex + TEMPLATE_POSITION;
-                int Template_K = Template_P + TEMPLATE_LENGTH - 1;
+                int Template_Start = userDataIndex + TEMPLATE_POSITION;
+                int Template_End = Template_Start + TEMPLATE_LENGTH - 1;
 
 
-                int Name_P = userDataIndex + NAME_POSITION;
-                int Name_K = Name_P + NAME_LENGTH - 1;
+                int Name_Start = userDataIndex + NAME_POSITION;
+                int Name_End = Name_Start + NAME_LENGTH - 1;
 
                 string ID = "";
 
@@ -857,12 +846,11 @@ namespace Galderex.Devices.RSI.Devices
                 long ID_Long = -1;
 
 
-                int AuthorityLevel, RejectThreshold, DayLightSavingTime;
-                string stDayLightSavingTime;
-                byte TimeZoneIndexNumber;
+                int AuthorityLevel, RejectThreshold, TimeZoneID;
+                string stTimeZoneID;
                 /* END USER RECORD BYTES */
 
-                for (int j = ID_P; j <= ID_K; j++) // get user id from 5 bytes to CHAR string
+                for (int j = ID_Start; j <= ID_End; j++) // get user id from 5 bytes to CHAR string
                 {
                     // "{0:X}" gives one digit for values below 16, so a leading zero is added to
                     // keep every byte at two characters.
@@ -887,11 +875,11 @@ namespace Galderex.Devices.RSI.Devices
 
                 Name = "";
                 // Names exist only in the 77-byte extended record, at offset 30 for up to 16
-                // bytes. On other models Name_P lies beyond the 16-byte record and is never read.
+                // bytes. On other models Name_Start lies beyond the 16-byte record and is never read.
                 // A zero byte ends the name early.
                 if (isHP4000)
                 {
-                    for (int j = Name_P; j <= Name_K; j++) // get user name from 16 bytes to CHAR string
+                    for (int j = Name_Start; j <= Name_End; j++) // get user name from 16 bytes to CHAR string
                     {
                         if (userData[j] == 0)
                         {
@@ -901,9 +889,9 @@ namespace Galderex.Devices.RSI.Devices
                     }
                 }
                 
-                for (int j = Template_P; j <= Template_K; j++) // get user fingerprint data from 9 bytes to CHAR array
+                for (int j = Template_Start; j <= Template_End; j++) // get user hand template from 9 bytes to CHAR array
                 {
-                    Template_Data[j - Template_P] = userData[j];
+                    Template_Data[j - Template_Start] = userData[j];
                 }
 
                 byte ThresholdAuthorization = userData[userDataIndex + AUTHORITY_POSITION];
@@ -913,13 +901,13 @@ namespace Galderex.Devices.RSI.Devices
                 // 0xF8) >> 3 = 5, times 10 = 50, and authority 0x2B & 0x07 = 3.
                 RejectThreshold = ((ThresholdAuthorization & THRESHOLD_MAPPING) >> 3) * 10;
                 AuthorityLevel = ThresholdAuthorization & AUTHORIZATION_MAPPING;
-                stDayLightSavingTime = userData[userDataIndex + TIMEZONE_POSITION].ToString();
-                if (!int.TryParse(stDayLightSavingTime, out DayLightSavingTime))
+                stTimeZoneID = userData[userDataIndex + TIMEZONE_POSITION].ToString();
+                if (!int.TryParse(stTimeZoneID, out TimeZoneID))
                 {
                     throw new DeviceConnectionException(10124, "Unable to convert string Time Zone to integer Zone");
                 }
 
-                RSIUser newUser = new RSIUser(ID_Long, Name, isHP4000, true, RejectThreshold, new RSIPrivilege(AuthorityLevel), DayLightSavingTime, new RSITemplate(Template_Data));
+                RSIUser newUser = new RSIUser(ID_Long, Name, isHP4000, true, RejectThreshold, new RSIPrivilege(AuthorityLevel), TimeZoneID, new RSITemplate(Template_Data));
 
                 users.Add(newUser);
                 if (users.Count > 0)
@@ -1046,19 +1034,18 @@ namespace Galderex.Devices.RSI.Devices
         {
             int rc = 1;
 
-            RSIUser nuser;
+            RSIUser rsiUser;
 
             if (user is RSIUser)
-                nuser = user as RSIUser;
+                rsiUser = user as RSIUser;
             else
                 throw new DeviceDataTypeException("User is not RSI User");
 
             bool enrolling;
             bool failed;
             bool registered = false;
-            RSI_USER_RECORD record = null;
             RSI_STATUS status = new RSI_STATUS();
-            record = new RSI_USER_RECORD();
+            RSI_USER_RECORD record = new RSI_USER_RECORD();
             RSI_ID userRSIId = new RSI_ID();
             RSI_LAST_TEMPLATE template = new RSI_LAST_TEMPLATE();
             userRSIId.SetID(user.ID.ToString());
@@ -1104,7 +1091,7 @@ namespace Galderex.Devices.RSI.Devices
                         registered = _DeviceRSI.CmdPutUserRecord(record) == TRUE;
 
                         if (registered)
-                            nuser.Template = new RSITemplate(record.pTemplateVector.Get());
+                            rsiUser.Template = new RSITemplate(record.pTemplateVector.Get());
 
                         rc = FALSE;
                     }

@@ -172,9 +172,9 @@ namespace Galderex.Devices.RSI.Extensions
             }
         }
 
-        public static string AsString(this RSI_MEMORY_OPTIONS model)
+        public static string AsString(this RSI_MEMORY_OPTIONS memory)
         {
-            switch (model)
+            switch (memory)
             {
                 case RSI_MEMORY_OPTIONS.RSI_MEMORY_128:return "128K";
                 case RSI_MEMORY_OPTIONS.RSI_MEMORY_256: return "256K";

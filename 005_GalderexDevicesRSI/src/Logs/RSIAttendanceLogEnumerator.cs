@@ -34,7 +34,7 @@ namespace Galderex.Devices.RSI.Logs
         }        
         public Galderex.Devices.Logs.IAttendanceLog getNextLog()
         {
-            Galderex.Devices.Logs.IAttendanceLog l = null;
+            Galderex.Devices.Logs.IAttendanceLog log = null;
             // Calling when no log remains, or after a failed reader call, throws.
             if (hasLog && TRUE == rtn)
             {
@@ -62,7 +62,7 @@ namespace Galderex.Devices.RSI.Logs
                         if ( year == 99 ) century--;
                         year = century * 100 + year; 
                     }
-                    l = new Galderex.Devices.Logs.AttendanceLog( 
+                    log = new Galderex.Devices.Logs.AttendanceLog( 
                         long.Parse( dataLog.pOperand.GetID() ) , 
 						VerificationTypes.HAND,
                         dataLog.taCode.AsRegistrationType(),  // Time Attendance
@@ -76,7 +76,7 @@ namespace Galderex.Devices.RSI.Logs
             {
                 throw new Exception("Logs do not exist");
             }
-            return l;
+            return log;
         }
     }
 }
