@@ -113,16 +113,16 @@ namespace HandPunchAdmin.ViewModels
 
                 // FirstOrDefault returns 0 when nothing matches, so an ID of 0 counts as free;
                 // only positive IDs can collide.
-                long bad = 0;
+                long usedId = 0;
                 while (true)
                 {
-                    bad = 0;
+                    usedId = 0;
                     if (_UsedIds != null && _UsedIds.Count() > 0)
                     {
-                        bad = _UsedIds.FirstOrDefault((u) => { return u == newID; });
+                        usedId = _UsedIds.FirstOrDefault((u) => { return u == newID; });
                     }
 
-                    if (bad > 0)
+                    if (usedId > 0)
                     {
                         // The search moves away from the old value: for example, with old ID 5,
                         // used IDs {6,7} and input 6, the result is 8; with input 4 and 4 in use,

@@ -44,8 +44,8 @@ namespace HandPunchAdmin.ViewModels
                     // Rebuilt from exactly six fields, so extra header columns are ignored, while
                     // a file with fewer than six columns fails here instead of reporting an
                     // invalid header.
-                    string _header = reader.Fields[0] + "," + reader.Fields[1] + "," + reader.Fields[2] + "," + reader.Fields[3] + "," + reader.Fields[4] + "," + reader.Fields[5];
-                    if (!_header.Equals(HEADER)) throw new ImportExportException("Invalid header.");
+                    string header = reader.Fields[0] + "," + reader.Fields[1] + "," + reader.Fields[2] + "," + reader.Fields[3] + "," + reader.Fields[4] + "," + reader.Fields[5];
+                    if (!header.Equals(HEADER)) throw new ImportExportException("Invalid header.");
 
                     while (reader.ReadNextRecord())
                     {

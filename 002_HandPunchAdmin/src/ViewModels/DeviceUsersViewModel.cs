@@ -319,9 +319,9 @@ namespace HandPunchAdmin.ViewModels
                         DeviceUsers.Remove(u);
                         // Removing one user that held a slot frees it, so at most one user flagged
                         // as over the limit is cleared and becomes eligible for upload.
-                        var newExceeditUser = _DeviceUsers.FirstOrDefault(u2 => u2.UserState == DeviceUserState.NewExceedsLimit);
-                        if (newExceeditUser != null && u.UserState != DeviceUserState.NewExceedsLimit)
-                            newExceeditUser.ExceedsLimit = false;
+                        var limitExceedingUser = _DeviceUsers.FirstOrDefault(u2 => u2.UserState == DeviceUserState.NewExceedsLimit);
+                        if (limitExceedingUser != null && u.UserState != DeviceUserState.NewExceedsLimit)
+                            limitExceedingUser.ExceedsLimit = false;
                     }
                     catch (System.Exception ex)
                     {
@@ -431,9 +431,9 @@ namespace HandPunchAdmin.ViewModels
 
                             // Each pass clears the first user still flagged. The loop ends early
                             // once no flagged users remain.
-                            var newExceeditUser = _DeviceUsers.FirstOrDefault(u2 => u2.UserState == DeviceUserState.NewExceedsLimit);
-                            if (newExceeditUser == null) break;
-                            newExceeditUser.ExceedsLimit = false;
+                            var limitExceedingUser = _DeviceUsers.FirstOrDefault(u2 => u2.UserState == DeviceUserState.NewExceedsLimit);
+                            if (limitExceedingUser == null) break;
+                            limitExceedingUser.ExceedsLimit = false;
                         }
                     }
                     catch (System.Exception ex)
@@ -570,7 +570,7 @@ namespace HandPunchAdmin.ViewModels
                     foreach (var user in _DeviceUsers.Where(u => u.UserState == DeviceUserState.NewExceedsLimit).ToArray())
                         user.ExceedsLimit = false;
 
-                    if (_DeviceUsers.UserLimitExceeded == true)
+                    if (_DeviceUsers.UserLimitExceeded)
                     {
 
                         // The excess is taken from the end of the New users. This assumes the
@@ -635,7 +635,7 @@ namespace HandPunchAdmin.ViewModels
                         // The comparison task is started before the form opens, so the form shows
                         // while the comparison runs, and the busy state is cleared only after it
                         // ends.
-                        var taskCheckHandMatch = _DataService.CheckTemplateMatchAsync(selectedUsers.ToArray(), cancelationSource.Token);
+                        var taskCheckHandMatch = _DataService.CheckTemplateMatchAsync(selectedUsers, cancelationSource.Token);
 
                         _NavigationService.OpenHandTemplateComparisonForm();
 
